@@ -97,11 +97,10 @@ namespace BNFUP
 			// Savepoint at index 10 with the position now at 17 returns the 7 characters starting
 			// at index 10.
 			string s = _data.Substring(kpv.Value, _position - kpv.Value);
-			// Trailing whitespace is trimmed because Parse skips whitespace after each token, so
-			// the position already sits past it.
-			while(s.Length > 0 && Char.IsWhiteSpace(s[s.Length - 1]))
-				s = s.Substring(0, s.Length - 1);
-			return s;
+			// Whitespace is trimmed at both ends: Parse skips whitespace after each token, so the
+			// position already sits past it, and a character set reads with GetNext, which leaves
+			// the whitespace after it to start the next savepoint's text.
+			return s.Trim();
 		}
 
 		/// <summary>

@@ -162,6 +162,8 @@ namespace FormulaDataGridView
                     // Old formulas are dropped together with the columns, because their positions
                     // would point into the replaced layout.
                     this.Columns.Clear(); _frmDictionary.Clear();
+                    // Values written while loading must not recompute before every row exists.
+                    _updateChanges = false;
                     string[] columns = pLine.Split(';');
                     foreach (string c in columns)
                     {
@@ -204,6 +206,7 @@ namespace FormulaDataGridView
             }
             finally
             {
+                _updateChanges = true;
                 if (sr != null)
                     sr.Close();
             }
@@ -448,7 +451,11 @@ namespace FormulaDataGridView
                 { news.Add(item.Key, item.Value); }
             }
             _frmDictionary = news;
-            UpdateValues();
+            // Mono removes and adds back the new-row line while it removes a column, before
+            // OnColumnRemoved has shifted the positions. That line holds no values, so its removal
+            // recomputes nothing.
+            if (!AllowUserToAddRows || e.RowIndex < Rows.Count)
+                UpdateValues();
         }
     }
 }

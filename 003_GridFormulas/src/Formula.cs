@@ -115,7 +115,8 @@ namespace GridFormulas
         {
             // Rewrites a op1 (b op2 c) as (a op1 b) op2 c when both operators share a precedence
             // and the right side is not bracketed. For example, 8-3-2 evaluates as (8-3)-2=3
-            // rather than 8-(3-2)=7. Only one level is rotated per call.
+            // rather than 8-(3-2)=7. The new left part is regrouped too, so longer chains such as
+            // 10-1-1-1-1-1 stay grouped to the left.
             if (_exp1 != null && _op != null && _exp2 != null && _exp2 is Formula)
             {
                 var exp = _exp2 as Formula;
@@ -130,6 +131,7 @@ namespace GridFormulas
                                 l._exp1 = this._exp1;
                                 l._op = this._op;
                                 l._exp2 = exp._exp1;
+                                l.GroupLeft();
                                 _exp1 = l;
                                 _op = exp._op;
                                 _exp2 = exp._exp2;
@@ -206,7 +208,7 @@ namespace GridFormulas
                     {
                         if (_exp1 is Number)
                         {
-                            _exp1.Text = "-" + _exp1.Text;
+                            _exp1.Text = _exp1.Text.StartsWith("-") ? _exp1.Text.Substring(1) : "-" + _exp1.Text;
                             return _exp1;
                         }
                     }

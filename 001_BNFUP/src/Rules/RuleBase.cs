@@ -788,18 +788,18 @@ namespace BNFUP.Rules
                         {
                             t.Name = this.Name;
                             t.CompilableType = this.CompilableType;
-                            t.Root = this.Root;
                             rules.RefreshRule(t, this);
+                            t.Root = this.Root;
                         }
                         return true;
 
                     case EditActions.Alternatives: // Add alternatives
                         AlternativeRules ar = new AlternativeRules(Name);
                         ar.Factory = _factory;
-                        ar.Root = Root;
                         ar.CompilableType = CompilableType;
                         this.CompilableType = "";
                         rules.RefreshRule(ar, this); // Add alternative list in place of rule to be multiplied
+                        ar.Root = Root; // Once the table listens to the new rule
                         Name += "1";    // Rename the rule
                         ar.AddChild(this); // Add the renamed rule to the alternative list
                         this.Completed = false;

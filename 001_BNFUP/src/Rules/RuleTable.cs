@@ -52,6 +52,8 @@ namespace BNFUP.Rules
             foreach (RuleBase r1 in _rules)
                 foreach (RuleBase r2 in _rules)
                     r1.UpdateRule(r2.Name,r2, "");
+
+            Factory = factory;
         }
 
         public static RuleTable FromFile(string bnffile)
@@ -379,8 +381,8 @@ namespace BNFUP.Rules
                     newrule.Completed = false;
                     LinkItem(newrule);
                     foreach (RuleBase r in _rules)
-                        if (r != newrule)
-                            r.ChangeRule(oldrule, newrule, "");
+                        r.ChangeRule(oldrule, newrule, "");
+                    oldrule.ChangeRule(oldrule, newrule, "");
                 }
         }
 

@@ -6,6 +6,11 @@ using BNFUP.Exceptions;
 
 namespace BNFUP.Rules
 {
+    /// <summary>
+    /// Stands for a rule that is referenced but not defined yet. It has no definition, so it
+    /// matches nothing, takes no children and fails to build with RuleUndefinedException.
+    /// </summary>
+    [Serializable]
     public class TempRule : RuleBase
     {
         public TempRule(string name) : base(name) { }
@@ -14,12 +19,12 @@ namespace BNFUP.Rules
 
         public override bool Matches(Parser parser)
         {
-            throw new NotImplementedException();
+            return false;
         }
 
         public override void Build(Parser parser)
         {
-            throw new NotImplementedException();
+            throw new RuleUndefinedException(Name);
         }
 
         public override SizeF MeasureRule(Graphics gr, Font fextra, Font fmain)
@@ -32,31 +37,27 @@ namespace BNFUP.Rules
             throw new NotImplementedException();
         }
 
-        public override bool CanCopy { get { throw new NotImplementedException(); } }
+        public override bool CanCopy { get { return !string.IsNullOrEmpty(Name); } }
 
         public override void AddChild(IRuleItem item)
         {
-            throw new NotImplementedException();
         }
 
         public override void RemoveChild(int item)
         {
-            throw new NotImplementedException();
         }
 
         public override void ReplaceChild(int item1, IRuleItem item2)
         {
-            throw new NotImplementedException();
         }
 
         public override void InsertAfter(int item1, IRuleItem item2)
         {
-            throw new NotImplementedException();
         }
 
         public override bool ValidateType(Type t, bool generic)
         {
-            throw new NotImplementedException();
+            return false;
         }
     }
 }
