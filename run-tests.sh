@@ -8,4 +8,4 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
 fi
 dotnet build Formulas.sln -c Release
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Release/net48/Tests.dll -noappdomain
+xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Release/net48/Tests.dll -noappdomain -parallel none
