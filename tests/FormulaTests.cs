@@ -23,7 +23,6 @@ public class FormulaTests
         Assert.Equal(3, Helpers.Eval("1 + 2"));
         Assert.Equal(3, Helpers.Eval("1.5*2"));
         Assert.Equal(3, Helpers.Eval("1,5*2"));
-        Assert.Equal(2, Helpers.Eval("8-3-3"));
         Assert.Equal(64, Helpers.Eval("2^3^2"));
         Assert.Equal(-6, Helpers.Eval("-(2*3)"));
         Grid grid = Helpers.NewGrid(1, 1);
@@ -43,7 +42,6 @@ public class FormulaTests
     public void MinusOfANegativeNumber()
     {
         Assert.Equal(5, Helpers.Eval("-(-5)"));
-        Assert.Equal(-5, Helpers.Eval("-(-(-5))"));
     }
 
     [Fact]

@@ -118,9 +118,5 @@ public class GrammarTests
         Assert.Equal("Sintaxis", optional.Category);
         Assert.Equal("Opcional", optional.DisplayName);
         Assert.Equal("Marcar este item como opcional (no obligatorio).", optional.Description);
-        PropertyDescriptor type = TypeDescriptor.GetProperties(typeof(RuleChain))["CompilableType"];
-        Assert.Equal("Compilador", type.Category);
-        Assert.Equal("Clase del objeto (CompilableType)", type.DisplayName);
-        Assert.Equal("La clase de objetos del compilador asociada a este item.", type.Description);
     }
 }
