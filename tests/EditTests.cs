@@ -84,6 +84,16 @@ public class EditTests
     }
 
     [Fact]
+    public void AlternativesMeasureAsWideAsTheyDraw()
+    {
+        RuleTable t = Read("<<v>> ::= 'x','y','z' '=' <w> | {0123456789} | '(' <v> ')' ; <w> ::= [ 'a' ] 'b' ;");
+        SizeF size = Measure((gr, f) => t.Root.MeasureRule(gr, f, f));
+        bool red;
+        Rectangle ink = Ink((gr, f) => t.Root.DrawRule(gr, 2, 2, f, f), out red);
+        Assert.InRange(ink.Right, 2 + size.Width - 20, 2 + size.Width + 2);
+    }
+
+    [Fact]
     public void DeleteCutCopyPaste()
     {
         RuleTable t = Read("<<s>> ::= 'a' 'b' ; <r> ::= 'c' {xy} ; <v> ::= 'p' | 'q' ;");
@@ -214,7 +224,7 @@ public class EditTests
         Assert.Same(z, t.GetItem("token:z"));
         Assert.Same(z, t.RestoreItem(new Token("z")));
         Exception inUse = Assert.Throws<Exception>(() => z.Name = "a");
-        Assert.Equal("El valor [{0}] ya está siendo usado.", inUse.Message);
+        Assert.Equal("El valor [token:a] ya está siendo usado.", inUse.Message);
         Assert.Equal("z", z.Name);
         Assert.Throws<Exception>(() => ((CharacterSet)t.GetItem("chset:pq")).ChSet = "xy");
         t.RemoveItem(z);

@@ -68,6 +68,27 @@ public class GrammarTests
     }
 
     [Fact]
+    public void RejectionInsideAlternativesReachesTheCaller()
+    {
+        RuleTable cell = Helpers.Table("<<c>> ::= '[' <op> ']' ; <op> ::= '+' | '*' ;", "c=cell", "op=operator");
+        Assert.Throws<RejectedObjectException>(() => cell.Build(new StringReader("[+]")));
+    }
+
+    [Fact]
+    public void ErrorMessagesCarryTheirValues()
+    {
+        RuleTable digits = Helpers.Table("<<s>> ::= <n> ; <n> ::= {0123456789} ;", "s=expression", "n=number");
+        Assert.Equal("Error sintáctico en la linea 1, posición 3",
+            Assert.Throws<CodeSyntaxErrorException>(() => digits.Build(new StringReader("12 x"))).Message);
+        Assert.Equal("Carácter no válido en la linea 1, posición 2",
+            Assert.Throws<NotMatchingCharacterException>(() => new RuleTable(new StringReader("<<1a>> ::= 'x' ;"), null)).Message);
+        Assert.Equal("La regla u no está definida en la gramática.",
+            Assert.Throws<RuleUndefinedException>(() => Helpers.Table("<<s>> ::= <n> <u> ; <n> ::= {0123456789} ;", "s=expression", "n=number").Build(new StringReader("1"))).Message);
+        Assert.Equal("Un objeto de compilación de tipo [digits] encontrado por el compilador no fue localizado por la factoría de objetos.",
+            Assert.Throws<UnknownObjectKeyException>(() => Helpers.Table(Helpers.Sum, "s=expression", "n=digits").Build(new StringReader("1"))).Message);
+    }
+
+    [Fact]
     public void CompilationFeedbackTracesTheBuild()
     {
         RuleTable t = Helpers.Table(Helpers.Sum, Helpers.SumTypes);

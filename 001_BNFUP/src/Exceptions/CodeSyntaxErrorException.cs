@@ -9,10 +9,10 @@ namespace BNFUP.Exceptions {
     public class CodeSyntaxErrorException : Exception {
         /// <summary>
         /// This is raised on a syntax error. The line and position are kept as properties, and the
-        /// message is ERR_SYNTAX.
+        /// message is ERR_SYNTAX formatted with them.
         /// </summary>
         public CodeSyntaxErrorException(int line, int pos)
-            : base(Resources.ERR_SYNTAX) {
+            : base(string.Format(Resources.ERR_SYNTAX, line, pos)) {
             this.Line = line;
             this.Position = pos;
         }

@@ -7,11 +7,11 @@ namespace BNFUP.Exceptions {
     /// </summary>
     public class InvalidTokenException : Exception {
         /// <summary>
-        /// This overload uses the ERR_INVALIDTOKEN resource. The token text, line and position are
-        /// kept as properties for callers to format.
+        /// This overload uses the ERR_INVALIDTOKEN resource formatted with the token text, line and
+        /// position, which are also kept as properties.
         /// </summary>
         public InvalidTokenException(string token, int line, int position)
-            : base(Resources.ERR_INVALIDTOKEN) {
+            : base(string.Format(Resources.ERR_INVALIDTOKEN, token, line, position)) {
             this.Token = token;
             this.Line = line;
             this.Position = position;

@@ -7,11 +7,11 @@ namespace BNFUP.Exceptions {
     /// </summary>
     public class NotMatchingCharacterException : Exception {
         /// <summary>
-        /// The message comes from ERR_CHARNOTMATCH. The line and position of the offending
-        /// character are kept as properties.
+        /// The message is ERR_CHARNOTMATCH formatted with the line and position of the offending
+        /// character, which are also kept as properties.
         /// </summary>
         public NotMatchingCharacterException(int line, int pos)
-            : base(Resources.ERR_CHARNOTMATCH) {
+            : base(string.Format(Resources.ERR_CHARNOTMATCH, line, pos)) {
             Line = line;
             Position = pos;
         }

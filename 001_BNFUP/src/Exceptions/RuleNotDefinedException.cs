@@ -7,11 +7,11 @@ namespace BNFUP.Exceptions {
     /// </summary>
     public class RuleNotDefinedException : Exception {
         /// <summary>
-        /// Rules holds the undefined names as a single string. Unlike the other exceptions, it has
-        /// a public setter.
+        /// Rules holds the undefined names as a single string, which ERR_RULENOTDEF is formatted
+        /// with. Unlike the other exceptions, it has a public setter.
         /// </summary>
         public RuleNotDefinedException(string names)
-            : base(Resources.ERR_RULENOTDEF) {
+            : base(string.Format(Resources.ERR_RULENOTDEF, names)) {
             this.Rules = names;
         }
 

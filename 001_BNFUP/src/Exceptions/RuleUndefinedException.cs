@@ -7,10 +7,11 @@ namespace BNFUP.Exceptions {
     /// </summary>
     public class RuleUndefinedException : Exception {
         /// <summary>
-        /// This uses the same ERR_RULENOTDEF message. It carries a single rule name in Name.
+        /// This uses the same ERR_RULENOTDEF message, formatted with the single rule name it
+        /// carries in Name.
         /// </summary>
         public RuleUndefinedException(string name)
-            : base(Resources.ERR_RULENOTDEF) {
+            : base(string.Format(Resources.ERR_RULENOTDEF, name)) {
             this.Name = name;
         }
 

@@ -8,10 +8,10 @@ namespace BNFUP.Exceptions {
     public class UnknownObjectKeyException : Exception {
         /// <summary>
         /// Build throws this when the factory returns null for a type. Key holds that
-        /// CompilableType.
+        /// CompilableType, and the ERR_UNKNOWNOBJECT message is formatted with it.
         /// </summary>
         public UnknownObjectKeyException(string key)
-            : base(Resources.ERR_UNKNOWNOBJECT) {
+            : base(string.Format(Resources.ERR_UNKNOWNOBJECT, key)) {
             this.Key = key;
         }
 

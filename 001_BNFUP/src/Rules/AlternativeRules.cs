@@ -97,6 +97,7 @@ namespace BNFUP.Rules
 					// discarded and the consumed text becomes _text. On failure it is restored, so
 					// the next alternative starts from the same position.
 					parser.SavePosition();
+					string text = null;
 					try
 					{
 						// Items are tried in list order and the first one that matches and builds
@@ -104,14 +105,20 @@ namespace BNFUP.Rules
 						if (item.Matches(parser))
 						{
 							item.Build(parser);
-							_text = parser.DiscardSavePoint();
-							CompleteObject();
-							return;
+							text = parser.DiscardSavePoint();
 						}
 					}
 					catch
 					{
 						// meaning that it does not match
+					}
+					// The savepoint is gone once the alternative is built, so completing the
+					// object runs outside the try: a rejection reaches the caller as it is.
+					if (text != null)
+					{
+						_text = text;
+						CompleteObject();
+						return;
 					}
 					parser.RestorePosition();
 				}
@@ -134,9 +141,10 @@ namespace BNFUP.Rules
 		/// <returns>A surface object defining the width and height that the rule will occupy on the screen</returns>
 		public override SizeF MeasureRule(Graphics gr, Font fextra, Font fmain)
 		{
-			// Width is the header width plus the widest item plus the width of "| ". Height is one
-			// text line per drawable item. For example, a header of 40, a widest item of 120 and a
-			// bar of 10 give 170 wide; three items give three lines.
+			// Width is the header width plus the widest alternative, as DrawRule draws it (the sum
+			// of its drawable items' widths), plus the width of "| ". Height is one text line per
+			// drawable item. For example, a header of 40, a widest alternative of 120 and a bar of
+			// 10 give 170 wide; three items give three lines.
 			SizeF sz = base.MeasureRule(gr, fextra, fmain);
 			SizeF ch = gr.MeasureString(" ", fextra);
 			float max = 0.0f;
@@ -145,9 +153,13 @@ namespace BNFUP.Rules
 			foreach(IRuleItem item in this)
 				if(item is IItemDrawing)
 				{
-					var ch2 = (item as IItemDrawing).Measure(gr, fextra, fmain);
-					if(ch2.Width > max)
-						max = ch2.Width;
+					float width = 0.0f;
+					if(item is RuleBase)
+						foreach(IRuleItem part in (item as RuleBase))
+							if(part is IItemDrawing)
+								width += (part as IItemDrawing).Measure(gr, fextra, fmain).Width;
+					if(width > max)
+						max = width;
 					count++;
 				}
 			return new SizeF(sz.Width + max + des, count * ch.Height);

@@ -355,7 +355,7 @@ namespace BNFUP.Rules
         private void ValidateItemBase(string id)
         {
             if (GetItem(id) != null)
-                throw new Exception(Properties.Resources.ERR_VALUEINUSE);
+                throw new Exception(string.Format(Properties.Resources.ERR_VALUEINUSE, id));
         }
 
         private void AddRule(RuleBase rule, List<RuleBase> rules)
