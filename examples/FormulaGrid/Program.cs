@@ -1,12 +1,14 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 
 namespace FormulaGrid
 {
     /// <summary>
     /// A window with a FormulaDataGridView and a text box as its FormulaEditor. Enter in the text
-    /// box sets the formula of the selected cells; a CSV path given on the command line is loaded
-    /// at start and saved back with Ctrl+S.
+    /// box sets the formula of the selected cells, and a formula that does not compile shows its
+    /// error. A CSV path given on the command line is loaded at start, when the file exists, and
+    /// saved back with Ctrl+S.
     /// </summary>
     public static class Program
     {
@@ -17,7 +19,7 @@ namespace FormulaGrid
             FormulaDataGridView.FormulaDataGridView grid = new FormulaDataGridView.FormulaDataGridView { Dock = DockStyle.Fill };
             TextBox editor = new TextBox { Dock = DockStyle.Top };
             grid.FormulaEditor = editor;
-            if (path != null)
+            if (path != null && File.Exists(path))
                 grid.ReadCSV(path);
             else
             {
@@ -29,7 +31,14 @@ namespace FormulaGrid
             {
                 if (e.KeyCode == Keys.Enter)
                 {
-                    grid.UpdateFormula();
+                    try
+                    {
+                        grid.UpdateFormula();
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "FormulaGrid");
+                    }
                     e.SuppressKeyPress = true;
                 }
             };
