@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using BNFUP.Exceptions;
 using BNFUP.Rules;
@@ -50,6 +51,9 @@ public class GrammarTests
         Formula f = Assert.IsType<Formula>(t.Build(new StringReader("1 + 2 - 4")));
         Assert.Equal(-1, f.Value);
         Assert.Equal("1+2-4", f.AsString);
+        RuleTable dash = Helpers.Table("<<s>> ::= <n> [ <op> <s> ] ; <n> ::= {0123456789} ; <op> ::= {+-*} ;", Helpers.SumTypes);
+        Assert.Equal(4, Helpers.Value(dash, "5-1"));
+        Assert.Equal(6, Helpers.Value(dash, "2*3"));
     }
 
     [Fact]
@@ -120,6 +124,10 @@ public class GrammarTests
         fromStream.Factory = new FormulaFactory();
         Assert.Equal(-1, Helpers.Value(fromStream, "1-2"));
         File.Delete(path);
+        MemoryStream other = new MemoryStream();
+        new BinaryFormatter().Serialize(other, new List<string> { "not a table" });
+        other.Position = 0;
+        Assert.Throws<SerializationException>(() => RuleTable.FromStream(other));
     }
 
     [Fact]

@@ -83,12 +83,12 @@ public class GridTests
     public void CsvFormulaReadingRowsFurtherDown()
     {
         string path = Path.GetTempFileName();
-        File.WriteAllLines(path, new[] { "A;B", "1;=sum([0:0],[0:3])", "2;", "3;", "4;" });
+        File.WriteAllLines(path, new[] { "A;B", "1;=sum([0:0],[0:3])+[1:3]", "2;", "3;", "4;=[0:2]*2" });
         Grid grid = Helpers.NewGrid(1, 1);
         grid.UpdateFormula("1+1", 0, 0);
         grid.ReadCSV(path);
         Assert.Equal("4", Helpers.Cell(grid, 0, 3));
-        Assert.Equal(10.0, Helpers.Cell(grid, 1, 0));
+        Assert.Equal(16.0, Helpers.Cell(grid, 1, 0));
         File.Delete(path);
     }
 

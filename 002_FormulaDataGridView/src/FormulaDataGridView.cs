@@ -217,11 +217,23 @@ namespace FormulaDataGridView
             try
             {
                 _updateChanges = false;
-                foreach (KeyValuePair<FormulaBase, CellPosition> item in _frmDictionary)
+                // Entries are computed in dictionary order, so a formula may read another
+                // formula's cell before it is computed. The passes repeat until no value changes,
+                // at most once per formula, which settles any chain of formulas.
+                bool changed = true;
+                for (int pass = 0; changed && pass < _frmDictionary.Count; pass++)
                 {
-                    // Entries are computed in dictionary order. A formula that reads another
-                    // formula's cell sees whatever value that cell held at that moment.
-                    this.Rows[item.Value.Row].Cells[item.Value.Column].Value = item.Key.Value;
+                    changed = false;
+                    foreach (KeyValuePair<FormulaBase, CellPosition> item in _frmDictionary)
+                    {
+                        object value = item.Key.Value;
+                        DataGridViewCell cell = this.Rows[item.Value.Row].Cells[item.Value.Column];
+                        if (!value.Equals(cell.Value))
+                        {
+                            cell.Value = value;
+                            changed = true;
+                        }
+                    }
                 }
             }
             finally

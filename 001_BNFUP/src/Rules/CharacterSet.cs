@@ -61,9 +61,17 @@ namespace BNFUP.Rules
 					ValidateID("chset:" + value);
 				// Building the regex throws for a value that cannot form a character class. This
 				// happens before the assignment, so the field keeps its old value on failure.
-				Regex r = new Regex("[" + Regex.Escape(value) + "]"); // This is used to catch any invalid values. Although silly, we don't want an invalid value to end up in the table
+				Regex r = new Regex("[" + Escape(value) + "]"); // This is used to catch any invalid values. Although silly, we don't want an invalid value to end up in the table
 				this._chSet = value;
 			}
+		}
+
+		/// <summary>
+		/// Escapes the characters for a regex character class, where '-' and ']' also need it
+		/// </summary>
+		private static string Escape(string chars)
+		{
+			return Regex.Escape(chars).Replace("-", "\\-").Replace("]", "\\]");
 		}
 
 		/// <summary>
@@ -90,7 +98,7 @@ namespace BNFUP.Rules
 		{
 			// The ^ anchors the match at the current position. Whitespace is not skipped, so a
 			// space only matches if it belongs to the set.
-			return parser.TryRegex("^[" + Regex.Escape(_chSet) + "]");
+			return parser.TryRegex("^[" + Escape(_chSet) + "]");
 		}
 
 		/// <summary>
@@ -111,7 +119,7 @@ namespace BNFUP.Rules
 			bool f;
 			do
 			{
-				_text += parser.GetNext("^[" + Regex.Escape(_chSet) + "]");
+				_text += parser.GetNext("^[" + Escape(_chSet) + "]");
 				f = !parser.EOF && Matches(parser);
 			} while (f);
 			// The base build runs after the text is collected, so the created object can see

@@ -329,7 +329,7 @@ namespace BNFUP.Rules
 		/// <param name="parent">The parent collection object of the current item</param>
 		/// <param name="gparent">The grand parent collection object of the current item</param>
 		/// <param name="clipboard">A clipboard object that can be used to cut/paste items</param>
-		/// <returns>A bool indicating that the view needs to be refreshed</returns>
+		/// <returns>True when the rule must be refreshed in the table, which no item action asks for</returns>
 		public bool PerformAction(ToolStripItem action, IEditableItem parent, IEditableItem gparent, RuleTable rules, IRuleItemClipboard clipboard)
 		{
 			if(action.Tag is EditActions)

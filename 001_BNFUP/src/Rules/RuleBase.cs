@@ -839,6 +839,7 @@ namespace BNFUP.Rules
                                 }
                             }
                         }
+                        dl.Dispose();
                         break;
                 }
             }

@@ -148,7 +148,7 @@ namespace BNFUP.Rules
         {
             get
             {
-                return !String.IsNullOrEmpty(Name) || (Name == Resources.NAME_DEFAULT);
+                return !String.IsNullOrEmpty(Name) && (Name != Resources.NAME_DEFAULT);
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using BNFUP.Exceptions;
@@ -62,7 +64,7 @@ namespace BNFUP.Rules
             try
             {
                 stream = new FileStream(bnffile, FileMode.Open, FileAccess.Read, FileShare.Read);
-                BinaryFormatter binform = new BinaryFormatter();
+                BinaryFormatter binform = new BinaryFormatter { Binder = new SavedTableBinder() };
                 RuleTable t = (RuleTable)binform.Deserialize(stream);
                 return t;
             }
@@ -77,13 +79,35 @@ namespace BNFUP.Rules
         {
             try
             {
-                BinaryFormatter binform = new BinaryFormatter();
+                BinaryFormatter binform = new BinaryFormatter { Binder = new SavedTableBinder() };
                 RuleTable t = (RuleTable)binform.Deserialize(bnffile);
                 return t;
             }
             finally
             {
               bnffile.Close();
+            }
+        }
+
+        /// <summary>
+        /// Lets a saved table bring back only what a table holds: this library's types, lists of
+        /// them and the delegates of their events. Any other type stops the load.
+        /// </summary>
+        private sealed class SavedTableBinder : SerializationBinder
+        {
+            private static readonly string[] _delegateParts = { "System.DelegateSerializationHolder",
+                "System.DelegateSerializationHolder+DelegateEntry", "System.Reflection.MemberInfoSerializationHolder" };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Assembly own = typeof(RuleTable).Assembly;
+                string name = new AssemblyName(assemblyName).Name;
+                Type type = (name == own.GetName().Name || name == "mscorlib") ? Type.GetType(typeName + ", " + assemblyName) : null;
+                if (type != null && (type.Assembly == own
+                    || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && type.GetGenericArguments()[0].Assembly == own)
+                    || Array.IndexOf(_delegateParts, type.FullName) >= 0))
+                    return type;
+                throw new SerializationException(typeName);
             }
         }
 
@@ -343,7 +367,7 @@ namespace BNFUP.Rules
         private void DiscardObject(ICompilableObjectGenerator owner)
         {
             if (OnCompilationFeedback != null) 
-                OnCompilationFeedback("DiscardObject: " + _current.Object);
+                OnCompilationFeedback("DiscardObject: " + _current?.Object);
 
             if (_current != null && _current.Owner == owner)
                 if (_stack.Count > 0) 

@@ -462,6 +462,7 @@ namespace BNFUP.Rules {
                                 rules.AddItem(newobj);
                             }
                         }
+                        ditem.Dispose();
                         break;
                 }
             }

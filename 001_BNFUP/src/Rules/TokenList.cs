@@ -635,6 +635,7 @@ namespace BNFUP.Rules {
                                 }
                             }
                         }
+                        dlg.Dispose();
                         break;
                 }
             }
