@@ -1,475 +1,346 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+
 using BNFUP.Attributes;
 using BNFUP.Controls;
+using BNFUP.Exceptions;
 using BNFUP.Interfaces;
 using BNFUP.Properties;
 
 namespace BNFUP.Rules {
 
+    /// <summary>
+    /// Determines a grouping of tokens, any of them being valid for the enclosing rule
+    /// </summary>
     [Serializable]
-    public class RuleItemList : SimpleRuleItemList, IRuleItem, IItemDrawing, ICompilableObjectGenerator, IEditableItem {
+    public class TokenList : List<Token>, IRuleItem, ICompilableObjectGenerator, IItemDrawing, IEditableItem {
 
-        private String _text;
+        /// <summary>
+        /// Holds the text of the alternative that matched in the last Build. It is empty when Build
+        /// found no match.
+        /// </summary>
+        private string _text;
+        /// <summary>
+        /// The color is stored as an ARGB int rather than a Color, so it goes through the
+        /// serialized form as a plain value.
+        /// </summary>
         private int _color = Color.Black.ToArgb();
         private bool _completed = false;
 
-        [NonSerialized]
-        private ICompilableObject _object = null;
-        [NonSerialized]
-        private ICompilableObjectFactory _factory = null;
+        /// <summary>
+        /// The compiled object is runtime state only and is left out of serialization.
+        /// </summary>
+        [NonSerialized()]
+        protected ICompilableObject _object = null;
 
         /// <summary>
-        /// Called when the object is created by the list
+        /// The factory is left out of serialization too. After loading, the Factory setter must be
+        /// called again before Build can run.
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
+        [NonSerialized()]
+        protected ICompilableObjectFactory _factory = null;
+
+        [Browsable(false)]
         public event ObjectCreatedHandler OnCreateObject = null;
-
-        /// <summary>
-        /// Called when the object is discarded by the list
-        /// </summary>
-        [System.ComponentModel.Browsable(false)]
+        [Browsable(false)]
         public event ObjectCreatedHandler OnDiscardObject = null;
-
-        /// <summary>
-        /// Called when the object is fully built by the list
-        /// </summary>
-        [System.ComponentModel.Browsable(false)]
+        [Browsable(false)]
         public event ObjectCreatedHandler OnCompleteObject = null;
 
-        /// <summary>
-        /// Constructor for objects
-        /// </summary>
-        public RuleItemList() : base() {
+        public TokenList() {
         }
 
-        #region IRuleItem implementation
+        /// <summary>
+        /// Hides the inherited member only to mark it non-browsable, so the property grid does not
+        /// show list internals.
+        /// </summary>
+        [Browsable(false)]
+        public new int Capacity {
+            get { return base.Capacity; }
+            set { base.Capacity = value; }
+        }
+
+        [Browsable(false)]
+        public new int Count {
+            get { return base.Count; }
+        }
 
         /// <summary>
-        /// Set or query whether the item is fully completed
+        /// Builds the comma-joined token names drawn in the diagram. Tokens {a, b, c} give "a,b,c".
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public bool Completed {
+        private string Options {
             get {
-                return _completed;
+                List<string> options = new List<string>();
+                foreach (Token t in this) {
+                    if (t.Name == ",")
+                        options.Add(",");
+                    else
+                        options.Add(t.Name);
+                }
+                // Names are joined without spaces, so Measure and Draw both depend on this exact
+                // string.
+                return string.Join(",", options.ToArray());
             }
+        }
+
+        [Browsable(false)]
+        public bool Completed {
+            get { return _completed; }
+            // Clearing the flag removes every subscriber from all three events. Handlers must be
+            // attached again after the list is marked completed.
             set {
                 _completed = value;
-                // Marking the list incomplete clears all three event handler lists and passes the
-                // flag down to nested lists, so a later build starts without stale handlers.
-                // Setting true does not touch children.
                 if (!_completed) {
                     OnCompleteObject = null;
                     OnCreateObject = null;
                     OnDiscardObject = null;
-                    foreach (IRuleItem t in this) {
-                        if ((t is RuleItemList)
-                            || (t is TokenList)) {
-                            t.Completed = false;
-                        }
-                    }
                 }
             }
         }
 
+        #region IRuleItem
+
         /// <summary>
-        /// Indicates the token is optional
+        /// Semantic flag: indicates that this part of the rule is optional
         /// </summary>
-        [CategoryGlobal("CAT_SYNTAX")]	// this will set its category
+        [CategoryGlobal("CAT_SYNTAX")]
         [DisplayNameGlobal("DIS_OPTIONAL")]
         [DescriptionGlobal("DES_OPTIONAL")]
-        public bool Optional {
-            get;
-            set;
-        }
+        public bool Optional { get; set; }
 
         /// <summary>
-        /// Gets a description of the object type
+        /// Returns the item's description, to be shown in a tooltip
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public String Description {
+        [Browsable(false)]
+        public string Description {
             get {
-                return Resources.DES_ITEMLIST;
+                // The separator starts empty, so the result has no leading comma. Two tokens x and
+                // y give "<DES_TOKENLIST>: x, y".
+                string cstr = "";
+                string phl = "";
+                foreach (Token t in this) {
+                    cstr += phl + t.ToString();
+                    phl = ", ";
+                }
+                return Resources.DES_TOKENLIST + ": " + cstr;
             }
         }
 
         /// <summary>
-        /// Returns a list of child objects this list contains
+        /// For any item that has subitems, expose them as an enumerable object
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
+        [Browsable(false)]
         public IEnumerable<IRuleItem> Childs {
             get {
-                foreach (IRuleItem r in this) {
-                    yield return r;
-                }
+                foreach (Token t in this)
+                    yield return t;
             }
         }
 
         /// <summary>
-        /// Extracts the text for the current match
+        /// Returns the compiled text from the rule interpretation
         /// </summary>
-        /// <returns>The text that the object has matched</returns>
-        public String GetText() {
+        public string GetText() {
             return _text;
         }
 
         /// <summary>
-        /// Update rule references where the name of the rule matches
+        /// Update a rule, in all the definitions
         /// </summary>
-        /// <param name="name">The name of the rule to update</param>
-        /// <param name="rule">The rule object to substitute</param>
-        /// <param name="current">The name of the rule being updated</param>
-        public void UpdateRule(String name, RuleBase rule, String current) {
-            for (int t = 0; t < this.Count; t++) {
-                if (this[t] is TempRule) {
-                    // The name comparison is case sensitive. Placeholder rules are swapped for the
-                    // real rule here, while every other item is searched recursively.
-                    if (String.Compare(name, ((TempRule)this[t]).Name, false) == 0) {
-                        this[t] = rule;
-                    }
-                } else {
-                    this[t].UpdateRule(name, rule, current);
-                }
-            }
+        public void UpdateRule(string name, RuleBase rule, string current) {
+        }
+
+        public void ChangeRule(RuleBase oldrule, RuleBase newrule, string current) {
         }
 
         /// <summary>
-        /// Update rule references where the rule object matches
+        /// Remove a rule from all definitions that reference it
         /// </summary>
-        /// <param name="oldrule">The rule object to replace</param>
-        /// <param name="newrule">The new rule object to use in its place</param>
-        /// <param name="current">The name of the rule being updated</param>
-        public void ChangeRule(RuleBase oldrule, RuleBase newrule, String current) {
-            for (int t = 0; t < this.Count; t++) {
-                // Matching is by reference, not by name. A replaced item is not searched further.
-                if (base[t] == oldrule) {
-                    base[t] = newrule;
-                } else {
-                    this[t].ChangeRule(oldrule, newrule, current);
-                }
-            }
+        public void DeleteRule(RuleBase rule, string current) {
         }
 
         /// <summary>
-        /// Delete rule references when the rule object matches
+        /// Checks whether the current positions match this item, without throwing any exception
         /// </summary>
-        /// <param name="rule">The rule object to delete</param>
-        /// <param name="current">The name of the rule being updated</param>
-        public void DeleteRule(RuleBase rule, String current) {
-            // The loop runs backwards so RemoveAt does not shift items that have not been visited
-            // yet.
-            for (int t = this.Count - 1; t >= 0; t--) {
-                if (base[t] == rule) {
-                    RemoveAt(t);
-                } else {
-                    this[t].DeleteRule(rule, current);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Indicates that the list matches the rule from the current point onwards
-        /// </summary>
-        /// <param name="parser">The parser to use</param>
-        /// <returns>True if the match is successful</returns>
         public bool Matches(Parser parser) {
-            // The list counts as matching as soon as one item matches; leading optional items that
-            // fail are skipped, and the first non-optional item that fails ends the search. An
-            // empty list never matches.
-            if (this.Count > 0) {
-                for (int t = 0; t < Count; t++) {
-                    if (this[t].Matches(parser)) {
-                        return true;
-                    }
-                    if (!this[t].Optional) {
-                        break;
-                    }
-                }
-            }
+            // This is a pure look-ahead: the first token that matches wins, and nothing is
+            // consumed.
+            foreach (Token t in this)
+                if (t.Matches(parser))
+                    return true;
             return false;
         }
 
         /// <summary>
-        /// Creates a compilable object for the rule list
+        /// Check whether the code in the parser matches this rule. Do not move the position.
         /// </summary>
-        /// <param name="parser">The parser to use</param>
-        /// <exception cref="Exceptions.ObjectFactoryNotDefinedException">Missing Factory object setting</exception>
-        /// <exception cref="Exceptions.UnknownObjectKeyException">Invalid CompilableType setting</exception>
         public void Build(Parser parser) {
-
-            // Keeps the object from before this build so a failed or discarded attempt can put it
-            // back; nested or repeated builds of the same list would otherwise lose the earlier
-            // object.
-            ICompilableObject obj = _object;
-
+            // The text is reset first, so a failed Build never leaves the text of an earlier parse
+            // behind.
+            _text = "";
+            foreach (Token t in this) {
+                // Only the first matching token is built. When several alternatives match, their
+                // order in the list sets precedence.
+                if (t.Matches(parser)) {
+                    t.Build(parser);
+                    _text = t.GetText();
+                    break;
+                }
+            }
+            // An empty result counts as no match. A token whose built text is empty therefore
+            // raises a syntax error too.
+            if (string.IsNullOrEmpty(_text))
+                parser.ThrowSyntaxException();
+            // The factory is checked after parsing, so a missing factory only surfaces once some
+            // input has matched.
             if (_factory != null) {
-
-                if (!String.IsNullOrEmpty(CompilableType)) {
-                    _object = _factory.CreateObject(CompilableType, this);
-                    if (_object == null) {
-                        throw new Exceptions.UnknownObjectKeyException(CompilableType);
-                    }
+                // With no CompilableType, no object is created and no events fire. The list then
+                // contributes only its text.
+                if (!string.IsNullOrEmpty(CompilableType)) {
+                    _object = _factory.CreateObject(this.CompilableType, this);
+                    if (_object == null)
+                        throw new UnknownObjectKeyException(this.CompilableType);
+                    // The create and complete events fire back to back here, because a token list
+                    // has no children objects to fill in between.
                     OnCreateObject?.Invoke(this);
+                    OnCompleteObject?.Invoke(this);
                 }
-            } else {
-                throw new Exceptions.ObjectFactoryNotDefinedException();
-            }
-
-            // Build order: the factory check and object creation happen before the save point, so
-            // a missing factory or unknown CompilableType throws without leaving a save point on
-            // the parser.
-            parser.SavePosition();
-
-            // A failing optional child is swallowed and building goes on with the next child, so
-            // optional children may leave no trace in the built object.
-            foreach (IRuleItem item in this) {
-                try {
-                    item.Build(parser);
-                } catch {
-
-                    // If the item encounters an error and its not declared as optional
-
-                    if (!item.Optional) {
-                        // When this list is optional, a failed required child rewinds the parser
-                        // to the save point, puts the earlier object back and returns normally, so
-                        // the caller sees no error and no input consumed.
-                        if (Optional) {
-
-                            // Restore and discard object
-
-                            parser.RestorePosition();
-
-                            // Discard is raised only when a CompilableType is set, because only
-                            // then was a new object created and OnCreateObject raised.
-                            if (!String.IsNullOrEmpty(CompilableType)) {
-                                OnDiscardObject?.Invoke(this);
-                                _object = obj;
-                            }
-
-                            // Finish here
-
-                            return;
-                        }
-                        // If the parent is also not optional then throw the 
-                        // exception until we get to an optional list
-                        parser.DiscardSavePoint();
-
-                        if (!String.IsNullOrEmpty(CompilableType)) {
-                            OnDiscardObject?.Invoke(this);
-                            _object = obj;
-                        }
-
-                        // The rethrow keeps the original exception, so it travels up until some
-                        // optional list catches it.
-                        throw;
-                    }
-                }
-            }
-
-            // The text matched by the whole list is whatever the parser returns when the save
-            // point is discarded; it is set only on success, so after a failure GetText still
-            // gives the text from the last successful build.
-            _text = parser.DiscardSavePoint();
-
-            if (!String.IsNullOrEmpty(CompilableType)) {
-                OnCompleteObject?.Invoke(this);
-            }
+            } else
+                throw new ObjectFactoryNotDefinedException();
         }
         #endregion
 
-        #region ICompilableObjectGenerator implementation
+        #region IObjectGenerator
 
         /// <summary>
-        /// Get or set the type of object to create when compiled
+        /// For any item that has registered an external type, return its name
         /// </summary>
         [CategoryGlobal("CAT_COMPILER")]
         [DisplayNameGlobal("DIS_OBJTYPE")]
         [DescriptionGlobal("DES_OBJTYPE")]
-        public String CompilableType {
-            get;
-            set;
-        }
+        public string CompilableType { get; set; }
 
         /// <summary>
-        /// Get or set the factory to use when creating the object
+        /// Get or set the factory object for producing compilable objects
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
+        [Browsable(false)]
         public ICompilableObjectFactory Factory {
-            get {
-                return _factory;
-            }
+            get { return _factory; }
+            // The setter pushes the factory down to every token, so the whole subtree shares the
+            // same factory.
             set {
                 _factory = value;
-                // Setting the factory is passed down to every child that can generate objects. The
-                // inequality check avoids setting it again on children that already hold the same
-                // factory.
-                foreach (IRuleItem item in this) {
-                    // If a list, then recursively call to set the factory
-                    if (item is ICompilableObjectGenerator) {
-                        if (((ICompilableObjectGenerator)item).Factory != value) {
-                            ((ICompilableObjectGenerator)item).Factory = value;
-                        }
-                    }
-                }
+                foreach (Token t in this)
+                    t.Factory = value;
             }
         }
 
         /// <summary>
-        /// Get the object that was built or created by this item
+        /// Get the associated object for this item, if any
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
+        [Browsable(false)]
         public ICompilableObject Object {
-            get {
-                return _object;
-            }
+            get { return _object; }
         }
 
         /// <summary>
-        /// Update the object for the outer list's compile phase
+        /// Set an associated object for this item
         /// </summary>
+        /// <param name="obj"></param>
         public void UpdateObject(ICompilableObject obj) {
-            this._object = obj;
+            _object = obj;
         }
         #endregion
 
-        #region IItemDrawing implementation
+        #region IItemDrawing
 
         /// <summary>
-        /// Get or set the foreground color of the token
+        /// Proxy to allow user change the drawing color
         /// </summary>
-        [CategoryGlobal("CAT_DISPLAY")]			// This will set the category ...
+        [CategoryGlobal("CAT_DISPLAY")]
         [DisplayNameGlobal("DIS_COLOR")]
         [DescriptionGlobal("DES_COLOR")]
         public Color ForeColor {
-            get {
-                return Color.FromArgb(_color);
-            }
-            set {
-                _color = value.ToArgb();
-            }
+            get { return Color.FromArgb(_color); }
+            set { _color = value.ToArgb(); }
         }
 
         /// <summary>
-        /// Measures the output size of the item
+        /// Return the size taken by the object within the graphics object
         /// </summary>
-        /// <param name="gr">The graphics context to use</param>
-        /// <param name="fextra">The font for decorations</param>
-        /// <param name="fmain">The font for items</param>
-        public SizeF Measure(Graphics gr, Font fextra, Font fmain) {
-            SizeF space = gr.MeasureString(" ", fextra);
-            float w = 0.0f;
-            float h = space.Height;
-            int n = 0;
-            foreach (IRuleItem item in this) {
-                if (item is IItemDrawing) {
-                    IItemDrawing d = item as IItemDrawing;
-                    w += d.Measure(gr, fextra, fmain).Width;
-                    n++;
-                }
-            }
-
-            float opt = 0.0f;
-
-            if (this.Optional) {
-                opt = gr.MeasureString("[ ", fextra).Width + gr.MeasureString(" ]", fextra).Width;
-            }
-
-            // Items are separated by one space of the decoration font, so n items need n-1 gaps.
-            // For example, three items of width 40 with a space of 5 give 120 + 10 = 130 plus the
-            // bracket widths. With no drawable items, n-1 is -1 and one space width is taken off.
-            return new SizeF(w + opt + (n - 1) * space.Width, h);
+        public SizeF Measure(System.Drawing.Graphics gr, Font fextra, Font fmain) {
+            // The width covers the joined names plus the brackets when the list is optional.
+            // Measure must stay in step with the layout Draw uses.
+            SizeF size = gr.MeasureString(Options, fmain);
+            float halflen = 0;
+            if (this.Optional)
+                halflen = gr.MeasureString("[ ", fextra).Width + gr.MeasureString(" ]", fextra).Width;
+            return new SizeF(size.Width + halflen, size.Height);
         }
 
         /// <summary>
-        /// Draws this item
+        /// Draw the item into the Graphics object in the parameters
         /// </summary>
-        /// <param name="gr">The graphics object to use</param>
-        /// <param name="x">The x coordinate of the left edge</param>
-        /// <param name="y">The y coordinate of the top edge</param>
-        /// <param name="fextra">The font for decorations</param>
-        /// <param name="fmain">The font for items</param>
-        public void Draw(Graphics gr, float x, float y, Font fextra, Font fmain) {
-            SizeF space = gr.MeasureString(" ", fextra);
-
+        public void Draw(System.Drawing.Graphics gr, float x, float y, Font fextra, Font fmain) {
+            // The brush is created per call and disposed at the end. The brackets always use
+            // black, not ForeColor.
+            Brush brush = new SolidBrush(this.ForeColor);
             if (this.Optional) {
                 gr.DrawString("[ ", fextra, Brushes.Black, x, y);
+                // Each x advance uses the same measurements as Measure, so the drawn width equals
+                // the measured width.
                 x += gr.MeasureString("[ ", fextra).Width;
             }
-
-            for (int t = 0; t < this.Count; t++) {
-                if (this[t] is IItemDrawing) {
-                    IItemDrawing d = this[t] as IItemDrawing;
-                    d.Draw(gr, x, y, fextra, fmain);
-                    // The advance uses Measure, so drawing lines up with the width Measure reports
-                    // for the whole list.
-                    x += d.Measure(gr, fextra, fmain).Width;
-                    // The gap test uses the position in the whole list, not only the drawable
-                    // items, so a trailing item that cannot be drawn still leaves a gap before it.
-                    if (t < this.Count - 1) {
-                        x += space.Width;
-                    }
-                }
-            }
-
-            if (this.Optional) {
+            gr.DrawString(Options, fmain, brush, x, y);
+            x += gr.MeasureString(Options, fmain).Width;
+            if (this.Optional)
                 gr.DrawString(" ]", fextra, Brushes.Black, x, y);
-            }
+            brush.Dispose();
         }
-        #endregion
 
-        #region IEditableItem implementation
         /// <summary>
-        /// Indicates whether or not this item can be copied or cut
+        /// True if all the children elements are tokens or simple constructs
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
+        [Browsable(false)]
         public bool CanCopy {
-            // The list can be copied only if every editable child can be copied; children that are
-            // not editable are ignored. An empty list can be copied.
             get {
-                foreach (IRuleItem b in this) {
-                    if (b is IEditableItem) {
-                        if (!((IEditableItem)b).CanCopy) {
-                            return false;
-                        }
-                    }
-                }
+                // A single token that cannot be copied makes the whole list uncopyable.
+                foreach (Token t in this)
+                    if (!t.CanCopy) return false;
                 return true;
             }
         }
 
         /// <summary>
-        /// Get or set the index of the current item
+        /// Child index of this item inside the parent
         /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public int ItemIndex {
-            get;
-            set;
-        }
+        [Browsable(false)]
+        public int ItemIndex { get; set; }
+
+        #endregion
+
+        #region IEditableItem
 
         /// <summary>
-        /// Get the list of edit options for this item
+        /// Builds the context menu lazily. Each item's Tag carries the EditActions value that
+        /// PerformAction switches on.
         /// </summary>
-        /// <param name="clipboard">The clipboard</param>
-        /// <returns>An array of items or null, see IEditableItem</returns>
         public IEnumerable<ToolStripItem> EditOptions(IEditableItem parent, IEditableItem gparent, IRuleItemClipboard clipboard) {
-            ToolStripItem ti;
-
-            ti = new ToolStripMenuItem(Resources.OPT_NEW);
+            ToolStripMenuItem ti = new ToolStripMenuItem(Resources.OPT_NEW);
             ti.Tag = EditActions.New;
             yield return ti;
-
             ti = new ToolStripMenuItem(Resources.OPT_DELETE);
             ti.Tag = EditActions.Delete;
             yield return ti;
-
             ti = new ToolStripMenuItem(Resources.OPT_FREE);
             ti.Tag = EditActions.Free;
             yield return ti;
-
+            // CanCopy is read once because it is used twice, for cut/copy and for separator
+            // placement.
             bool cc = CanCopy;
-
             if (cc && clipboard != null) {
                 yield return new ToolStripSeparator();
                 ti = new ToolStripMenuItem(Resources.OPT_CUT);
@@ -479,261 +350,174 @@ namespace BNFUP.Rules {
                 ti.Tag = EditActions.Copy;
                 yield return ti;
             }
-
-            // Paste is offered only when the clipboard actually returns an item. The separator is
-            // added here only when the cut and copy block did not add one already.
             if (clipboard != null && clipboard.ContainsData) {
-                IRuleItem test = clipboard.GetData();
-                if (test != null) {
-                    if (!cc) {
+                IRuleItem data = clipboard.GetData();
+                if (data is Token || data is TokenList) {
+                    // When the copy block was shown, it already added a separator. One is added
+                    // here only when it was skipped.
+                    if (!cc)
                         yield return new ToolStripSeparator();
-                    }
                     ti = new ToolStripMenuItem(Resources.OPT_PASTE);
                     ti.Tag = EditActions.Paste;
                     yield return ti;
                 }
             }
-
             yield return new ToolStripSeparator();
-
             ti = new ToolStripMenuItem(Resources.OPT_ENLIST);
             ti.Tag = EditActions.Enlist;
             yield return ti;
-
-            // Extract needs a grandparent to move this list into, so it is offered only when one
+            // Extract needs a grandparent to move into, so the option only appears when one
             // exists.
             if (gparent != null) {
                 ti = new ToolStripMenuItem(Resources.OPT_EXTRACT);
                 ti.Tag = EditActions.Extract;
                 yield return ti;
             }
-
             yield return new ToolStripSeparator();
-
             ti = new ToolStripMenuItem(Resources.OPT_MOVEUP);
             ti.Tag = EditActions.Up;
             yield return ti;
-
             ti = new ToolStripMenuItem(Resources.OPT_MOVEDOWN);
             ti.Tag = EditActions.Down;
             yield return ti;
-
         }
 
-        /// <summary>
-        /// Handle the selection of an edit menu item
-        /// </summary>
-        /// <param name="clipboard">The clipboard</param>
-        /// <param name="rules">The rule table</param>
-        /// <param name="action">The item clicked</param>
-        /// <returns>True if we need to recalculate the diagram height, false otherwise</returns>
         public bool PerformAction(ToolStripItem action, IEditableItem parent, IEditableItem gparent, RuleTable rules, IRuleItemClipboard clipboard) {
-
+            // Items whose Tag is not an EditActions value are ignored. The method always returns
+            // false.
             if (action.Tag is EditActions) {
-
                 switch ((EditActions)action.Tag) {
-
                     case EditActions.Delete:
                         parent.RemoveChild(this.ItemIndex);
                         break;
-
                     case EditActions.Cut:
                         parent.RemoveChild(this.ItemIndex);
                         clipboard.SetData(this);
                         break;
-
                     case EditActions.Copy:
                         clipboard.SetData(this);
                         break;
-
                     case EditActions.Paste:
-                        // Paste gives the pasted item this list's factory first, then restores it
-                        // through the rule table. The type tests run in order, so an item that
-                        // matches an earlier type never reaches a later branch. Pasted lists are
-                        // marked incomplete and linked into the rule table.
                         if (clipboard.ContainsData) {
                             IRuleItem data = clipboard.GetData();
-                            if (data is ICompilableObjectGenerator) {
-                                ((ICompilableObjectGenerator)data).Factory = _factory;
-                            }
-                            if (data is ItemBase) {
-                                this.AddChild(rules.RestoreItem(data));
+                            // Pasted items get this list's factory, so items from another context
+                            // can build here.
+                            if (data is ICompilableObjectGenerator)
+                                (data as ICompilableObjectGenerator).Factory = this._factory; // Update factories
+                            if (data is Token) {
+                                Token tok = data as Token;
+                                // The token is looked up again in the rule table by ID, so the
+                                // shared registered instance is added rather than the clipboard
+                                // copy.
+                                tok = rules.GetItem(tok.ID) as Token;
+                                Add(tok as Token);
                             } else if (data is TokenList) {
-                                data.Completed = false;
-                                TokenList lst = rules.RestoreItem(data) as TokenList;
-                                rules.LinkItem(lst);
-                                AddChild(lst);
-                            } else if (data is RuleBase) {
-                                RuleBase lst = rules.RestoreItem(data) as RuleBase;
-                                AddChild(lst);
-                            } else if (data is RuleItemList) {
-                                RuleItemList lst = rules.RestoreItem(data) as RuleItemList;
-                                lst.Completed = false;
-                                AddChild(lst);
-                                rules.LinkItem(lst);
+                                foreach (Token t in data as TokenList) {
+                                    Add(rules.GetItem(t.ID) as Token as Token);
+                                }
                             }
                         }
                         break;
-
                     case EditActions.Enlist:
-                        RuleItemList newlist = new RuleItemList();
-                        newlist.Factory = _factory;
-                        // Enlist wraps this list in a new list that takes its place in the parent
-                        // and shares this list's factory.
-                        newlist.Add(this);
-                        parent.ReplaceChild(this.ItemIndex, newlist);
+                        // Enlist wraps this list in a new sequence and puts that sequence in its
+                        // parent slot.
+                        RuleItemList sseq = new RuleItemList();
+                        sseq.Factory = this._factory;
+                        sseq.Add(this);
+                        parent.ReplaceChild(this.ItemIndex, sseq);
                         break;
-
                     case EditActions.Extract:
                         if (gparent != null) {
-                            // Extract inserts into the grandparent before removing from the
-                            // parent, so this list always has an owner during the move.
+                            // The insert into the grandparent happens before the removal from the
+                            // parent, so parent.ItemIndex still points to the right position.
                             gparent.InsertAfter(parent.ItemIndex, this);
                             parent.RemoveChild(this.ItemIndex);
                         }
                         break;
-
                     case EditActions.Free:
-                        // Free copies the children into the parent right after this list, keeping
-                        // their order, and only then removes this list by its own index, which the
-                        // inserts after it do not shift.
-                        int ix = this.ItemIndex + 1;
-                        foreach (IRuleItem c in this) {
-                            parent.InsertAfter(ix++, c);
-                        }
+                        // The tokens are inserted after this list, in order, and only then is the
+                        // list removed. Removing it first would shift ItemIndex.
+                        int x = this.ItemIndex + 1;
+                        foreach (Token t in this)
+                            parent.InsertAfter(x++, t);
                         parent.RemoveChild(this.ItemIndex);
                         break;
-
                     case EditActions.Up:
                         parent.MoveUp(this.ItemIndex);
                         break;
-
                     case EditActions.Down:
                         parent.MoveDown(this.ItemIndex);
                         break;
-
                     case EditActions.New:
-                        dlgItems dlg = new dlgItems();
-                        dlg.ListOwner = this;
-                        dlg.Rules = rules;
-                        // The new item dialog gets the current count so an item can be added at
-                        // the end of this list.
-                        dlg.InsertTop = Count;
-                        if (dlg.ShowDialog() == DialogResult.OK) {
-                            IRuleItem item = dlg.SelectedObject;
-                            if (item is ICompilableObjectGenerator) {
-                                ((ICompilableObjectGenerator)item).Factory = _factory;
-                            }
-                            // Items of type ItemBase are added to the rule table; any other item
-                            // is only linked to it.
-                            if (item != null) {
-                                this.InsertAfter(dlg.InsertPos, item);
-                                if (item is ItemBase) {
-                                    rules.AddItem(item);
-                                } else {
-                                    rules.LinkItem(item);
-                                }
+                        dlgItems ditem = new dlgItems();
+                        ditem.ListOwner = this;
+                        ditem.Rules = rules;
+                        // A new token is added only when the dialog is confirmed and returns a
+                        // Token. It is then registered in the rule table as well.
+                        if (ditem.ShowDialog() == DialogResult.OK) {
+                            Token newobj = ditem.SelectedObject as Token;
+                            if (newobj != null) {
+                                newobj.Factory = this._factory;
+                                this.AddChild(newobj);
+                                rules.AddItem(newobj);
                             }
                         }
-                        dlg.Dispose();
+                        ditem.Dispose();
                         break;
                 }
             }
-
-            // Always returns false, so none of these actions asks for the diagram height to be
-            // recalculated.
             return false;
         }
 
-        /// <summary>
-        /// Add an item to the list
-        /// </summary>
         public void AddChild(IRuleItem item) {
-            this.Add(item);
+            // Only Token is accepted. Any other item is dropped silently.
+            Token t = item as Token;
+            if (t != null)
+                Add(t);
         }
 
-        /// <summary>
-        /// Remove an item from the list
-        /// </summary>
         public void RemoveChild(int item) {
             RemoveAt(item);
         }
 
-        /// <summary>
-        /// Replace an item from the list
-        /// </summary>
         public void ReplaceChild(int item1, IRuleItem item2) {
-            this[item1] = item2;
+            // Replacement with anything other than a Token is ignored.
+            if (item2 is Token)
+                this[item1] = item2 as Token;
         }
 
-        /// <summary>
-        /// Insert an item into the list
-        /// </summary>
         public void InsertAfter(int item1, IRuleItem item2) {
-            Insert(item1, item2);
+            if (item2 is Token)
+                this.Insert(item1, item2 as Token);
         }
 
-        /// <summary>
-        /// Move an item up in the list
-        /// </summary>
         public void MoveUp(int item) {
-            // Moving the first item up or the last item down does nothing.
+            // Moving up at index 0 does nothing.
             if (item > 0) {
-                IRuleItem temp = this[item - 1];
+                Token t = this[item - 1];
                 this[item - 1] = this[item];
-                this[item] = temp;
+                this[item] = t;
             }
         }
 
-        /// <summary>
-        /// Move an item down in the list
-        /// </summary>
         public void MoveDown(int item) {
+            // Moving down at the last index does nothing.
             if (item < this.Count - 1) {
-                IRuleItem temp = this[item + 1];
+                Token t = this[item + 1];
                 this[item + 1] = this[item];
-                this[item] = temp;
+                this[item] = t;
             }
-        }
-
-        public bool ValidateType(Type t, bool generic) {
-            // Returns false only when generic is true and the type derives from RuleBase; every
-            // other case is accepted.
-            if (!generic || !(t.IsSubclassOf(typeof(RuleBase)))) {
-                return true;
-            }
-            return false;
         }
         #endregion
-    }
 
-    /// <summary>
-    /// We need to remember the objects that were created, in order to create
-    /// the correct list object later.  This can be one of many IRuleItems.  We don't
-    /// store these as IRuleItems, though, because they may be embedded within another list 
-    /// and we don't know whether we should build them in a StartRule or a Rule method.
-    /// </summary>
-    class CompilerObject {
-
+        #region IRuleItemList
         /// <summary>
-        /// Pairs a built object with the generator that created it, so the right list object can be
-        /// made later without keeping the item itself.
+        /// Only Token may be a child. The generic flag does not change the result.
         /// </summary>
-        public CompilerObject(ICompilableObjectGenerator owner, ICompilableObject obj) {
-            this.Owner = owner;
-            this.Object = obj;
+        public bool ValidateType(Type t, bool generic) {
+            return t == typeof(Token);
         }
 
-        /// <summary>
-        /// The owner is the item that caused the object to come into existence
-        /// </summary>
-        public ICompilableObjectGenerator Owner { get; set; }
-
-        /// <summary>
-        /// The built object will be one created by this item only
-        /// </summary>
-        public ICompilableObject Object { get; set; }
-
-
+        #endregion
     }
 }
