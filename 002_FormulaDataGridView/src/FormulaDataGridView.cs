@@ -317,8 +317,7 @@ namespace FormulaDataGridView
             {
                 _frmDictionary.Remove(old);
             }
-            CellPosition pos = new CellPosition(col, row);
-            _frmDictionary[f] = pos;
+            _frmDictionary[f] = new CellPosition(col, row);
             return f;
         }
 

@@ -49,8 +49,7 @@ namespace BNFUP.Attributes
             if (m_bTranslate)
             {
                 m_bTranslate = false;
-                String x = Properties.Resources.ResourceManager.GetString(value, Thread.CurrentThread.CurrentCulture);
-                return x;
+                return Properties.Resources.ResourceManager.GetString(value, Thread.CurrentThread.CurrentCulture);
             }
             else
                 return value;

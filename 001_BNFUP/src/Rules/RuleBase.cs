@@ -108,7 +108,7 @@ namespace BNFUP.Rules
         /// Capacity of the list
         /// </summary>
         [Browsable(false)]
-        public int Capacity
+        public new int Capacity
         {
             get
             {
@@ -124,7 +124,7 @@ namespace BNFUP.Rules
         /// Size of the list
         /// </summary>
         [Browsable(false)]
-        public int Count
+        public new int Count
         {
             get
             {

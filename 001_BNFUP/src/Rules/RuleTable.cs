@@ -65,8 +65,7 @@ namespace BNFUP.Rules
             {
                 stream = new FileStream(bnffile, FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryFormatter binform = new BinaryFormatter { Binder = new SavedTableBinder() };
-                RuleTable t = (RuleTable)binform.Deserialize(stream);
-                return t;
+                return (RuleTable)binform.Deserialize(stream);
             }
             finally
             {
@@ -80,8 +79,7 @@ namespace BNFUP.Rules
             try
             {
                 BinaryFormatter binform = new BinaryFormatter { Binder = new SavedTableBinder() };
-                RuleTable t = (RuleTable)binform.Deserialize(bnffile);
-                return t;
+                return (RuleTable)binform.Deserialize(bnffile);
             }
             finally
             {
@@ -132,7 +130,7 @@ namespace BNFUP.Rules
         {
             get
             {
-                Type[] types = System.Reflection.Assembly.GetExecutingAssembly().GetTypes();
+                Type[] types = Assembly.GetExecutingAssembly().GetTypes();
                 foreach (Type t in types)
                     if (!t.IsAbstract && t.GetInterface("IRuleItem") != null && t != typeof(TempRule))
                         yield return t;

@@ -74,12 +74,8 @@ namespace BNFUP.Rules {
         private string Options {
             get {
                 List<string> options = new List<string>();
-                foreach (Token t in this) {
-                    if (t.Name == ",")
-                        options.Add(",");
-                    else
-                        options.Add(t.Name);
-                }
+                foreach (Token t in this)
+                    options.Add(t.Name);
                 // Names are joined without spaces, so Measure and Draw both depend on this exact
                 // string.
                 return string.Join(",", options.ToArray());
@@ -213,7 +209,7 @@ namespace BNFUP.Rules {
         }
         #endregion
 
-        #region IObjectGenerator
+        #region ICompilableObjectGenerator
 
         /// <summary>
         /// For any item that has registered an external type, return its name
@@ -410,10 +406,10 @@ namespace BNFUP.Rules {
                                 // shared registered instance is added rather than the clipboard
                                 // copy.
                                 tok = rules.GetItem(tok.ID) as Token;
-                                Add(tok as Token);
+                                Add(tok);
                             } else if (data is TokenList) {
                                 foreach (Token t in data as TokenList) {
-                                    Add(rules.GetItem(t.ID) as Token as Token);
+                                    Add(rules.GetItem(t.ID) as Token);
                                 }
                             }
                         }
@@ -508,9 +504,7 @@ namespace BNFUP.Rules {
                 this[item] = t;
             }
         }
-        #endregion
 
-        #region IRuleItemList
         /// <summary>
         /// Only Token may be a child. The generic flag does not change the result.
         /// </summary>
