@@ -187,10 +187,10 @@ namespace BNFUP.Rules
 
         public void RemoveItem(ItemBase item)
         {
-            for (int i1 = 0; i1 < _items.Count; i1++)
-                if (_items[i1] == item)
+            for (int i = 0; i < _items.Count; i++)
+                if (_items[i] == item)
                 {
-                    _items.RemoveAt(i1);
+                    _items.RemoveAt(i);
                     return;
                 }
         }
@@ -228,8 +228,8 @@ namespace BNFUP.Rules
 
                 item.Completed = true;
                 if (item is RuleItemList)
-                    foreach (IRuleItem i1 in (item as RuleItemList))
-                        LinkItem(i1);
+                    foreach (IRuleItem child in (item as RuleItemList))
+                        LinkItem(child);
             }
         }
 
@@ -243,8 +243,8 @@ namespace BNFUP.Rules
                 else
                 {
                     r = item as RuleBase;
-                    for (int i1 = 0; i1 < r.Count; i1++)
-                        r[i1] = RestoreItem(r[i1]);
+                    for (int i = 0; i < r.Count; i++)
+                        r[i] = RestoreItem(r[i]);
                     return r;
                 }
             }
@@ -253,8 +253,8 @@ namespace BNFUP.Rules
                 if (item is RuleItemList)
                 {
                     RuleItemList rl = item as RuleItemList;
-                    for (int i1 = 0; i1 < rl.Count; i1++)
-                        rl[i1] = RestoreItem(rl[i1]);
+                    for (int i = 0; i < rl.Count; i++)
+                        rl[i] = RestoreItem(rl[i]);
                     return rl;
                 }
                 else
@@ -266,8 +266,8 @@ namespace BNFUP.Rules
                         if (item is TokenList)
                         {
                             TokenList tl = item as TokenList;
-                            for (int i1 = 0; i1 < tl.Count; i1++)
-                                tl[i1] = GetItem(tl[i1].ID) as Token;
+                            for (int i = 0; i < tl.Count; i++)
+                                tl[i] = GetItem(tl[i].ID) as Token;
                             return tl;
                         }
                         else

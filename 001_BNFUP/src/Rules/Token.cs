@@ -52,12 +52,12 @@ namespace BNFUP.Rules
 
         public override SizeF Measure(Graphics gr, Font fextra, Font fmain)
         {
-            SizeF size1 = gr.MeasureString(_name, fmain);
-            float f1 = 0;
+            SizeF size = gr.MeasureString(_name, fmain);
+            float opt = 0;
             if (Optional)
-                f1 = gr.MeasureString("[ ", fextra).Width + gr.MeasureString(" ]", fextra).Width;
+                opt = gr.MeasureString("[ ", fextra).Width + gr.MeasureString(" ]", fextra).Width;
 
-            return new SizeF(size1.Width + f1, size1.Height);
+            return new SizeF(size.Width + opt, size.Height);
         }
 
         public override void Draw(Graphics gr, float x, float y, Font fextra, Font fmain)

@@ -271,10 +271,10 @@ namespace BNFUP.Rules {
             // The width covers the joined names plus the brackets when the list is optional.
             // Measure must stay in step with the layout Draw uses.
             SizeF size = gr.MeasureString(Options, fmain);
-            float halflen = 0;
+            float opt = 0;
             if (this.Optional)
-                halflen = gr.MeasureString("[ ", fextra).Width + gr.MeasureString(" ]", fextra).Width;
-            return new SizeF(size.Width + halflen, size.Height);
+                opt = gr.MeasureString("[ ", fextra).Width + gr.MeasureString(" ]", fextra).Width;
+            return new SizeF(size.Width + opt, size.Height);
         }
 
         /// <summary>
